@@ -21,7 +21,7 @@ namespace PelsaTra
         public static Dialog dinput = null;
         public static string msg = "";
         public static string resposta = "";
-        public static string ConnectionString = @"Server=db.example;Database=licencas_db;Uid=root;Password=YOUR_PASSWORD;Port=3306;Keepalive=15;Connection Timeout=600;Default Command Timeout=600;SslMode=None;";
+        public static string ConnectionString = Environment.GetEnvironmentVariable("PELSATRA_DB") ?? @"Server=db.example;Database=licencas_db;Uid=root;Password=YOUR_PASSWORD;Port=3306;Keepalive=15;Connection Timeout=600;Default Command Timeout=600;SslMode=None;";
         public static EditText editar;
         public static List<itens> lista;
         public static MySqlConnection Connection;

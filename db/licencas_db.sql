@@ -1,0 +1,18 @@
+-- Schema of the licence data, as the queries in src/ read it.
+CREATE DATABASE IF NOT EXISTS licencas_db;
+USE licencas_db;
+
+CREATE TABLE IF NOT EXISTS apps (
+    UID VARCHAR(64) NOT NULL PRIMARY KEY
+);
+
+CREATE TABLE IF NOT EXISTS liberacoes (
+    ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UID VARCHAR(64) NOT NULL DEFAULT '',
+    CNPJ VARCHAR(20) NOT NULL DEFAULT '',
+    Razao VARCHAR(120) NOT NULL DEFAULT '',
+    IdMB VARCHAR(20) NOT NULL DEFAULT '',
+    DataLimite DATE NOT NULL,
+    Chave VARCHAR(32) NOT NULL DEFAULT '',
+    Sistema VARCHAR(60) NOT NULL DEFAULT ''
+);
