@@ -101,6 +101,7 @@ namespace PelsaTra
             {
                 SharedState.MessageShow(this, SharedState.msg);
             }
+            SharedState.FecharCon();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
@@ -228,7 +229,12 @@ namespace PelsaTra
                 tabela = null;
                 GC.Collect();
 
+                bool primeira = lpedidos.Adapter == null;
                 lpedidos.Adapter = new itensAdapter(this, SharedState.lista);
+                if (!primeira)
+                {
+                    return;
+                }
                 lpedidos.ItemClick += (s, e) =>
                 {
                     SharedState.este = SharedState.lista[e.Position];

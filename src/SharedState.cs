@@ -163,6 +163,7 @@ namespace PelsaTra
             }
             catch(Exception e)
             {
+                FecharCon();
                 msg = e.Message;
                 return false;
             }
@@ -188,6 +189,7 @@ namespace PelsaTra
             }
             catch(Exception e)
             {
+                FecharCon();
                 msg = e.Message;
                 return false;
             }
