@@ -52,7 +52,7 @@ namespace PelsaTra
                     view = inflater.Inflate(Resource.Layout.tMyListView, parent, false);
                 }
                 
-                view.FindViewById<TextView>(Resource.Id.textview_message).Text = item.CompanyTaxId;
+                view.FindViewById<TextView>(Resource.Id.txtcnpj).Text = item.CompanyTaxId;
                 view.FindViewById<TextView>(Resource.Id.txtrazao).Text = item.CompanyName;
                 view.FindViewById<TextView>(Resource.Id.txtlimite).Text = item.limite.ToString("dd/MM/yyyy");
                 view.FindViewById<TextView>(Resource.Id.txtsistema).Text = item.sistema;

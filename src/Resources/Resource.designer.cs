@@ -24,9 +24,10 @@ namespace PelsaTra
             public const int te3 = 2131230728;
             public const int te4 = 2131230729;
             public const int textview_message = 2131230730;
-            public const int txtlimite = 2131230731;
-            public const int txtrazao = 2131230732;
-            public const int txtsistema = 2131230733;
+            public const int txtcnpj = 2131230731;
+            public const int txtlimite = 2131230732;
+            public const int txtrazao = 2131230733;
+            public const int txtsistema = 2131230734;
         }
     }
 }
