@@ -215,7 +215,7 @@ namespace PelsaTra
                 {
                     var temp = new itens();
                     temp.Id = long.Parse(tabela.Rows[i]["ID"].ToString());
-                    temp.UserId = tabela.Rows[i]["UID"].ToString().Trim();
+                    temp.Uid = tabela.Rows[i]["UID"].ToString().Trim();
                     temp.CompanyTaxId = tabela.Rows[i]["CNPJ"].ToString().Trim();
                     temp.CompanyName = tabela.Rows[i]["Razao"].ToString().Trim();
                     temp.MbCode = tabela.Rows[i]["IdMB"].ToString().Trim();
@@ -287,7 +287,7 @@ namespace PelsaTra
                         {
                             string p1 = "";
                             string p2 = "";
-                            string total = SharedState.este.CompanyName.Trim() + SharedState.este.CompanyTaxId.Trim() + SharedState.este.MbCode.Trim() + SharedState.este.UserId.Trim() + SharedState.este.limite.ToString("yyyyMMdd");
+                            string total = SharedState.este.CompanyName.Trim() + SharedState.este.CompanyTaxId.Trim() + SharedState.este.MbCode.Trim() + SharedState.este.Uid.Trim() + SharedState.este.limite.ToString("yyyyMMdd");
                             int i;
                             for(i = 0; i < total.Length; i++)
                             {

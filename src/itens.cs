@@ -12,7 +12,7 @@ namespace PelsaTra
     public class itens
     {
         public long Id { get; set; }
-        public string UserId { get; set; }
+        public string Uid { get; set; }
         public string CompanyTaxId { get; set; }
         public string CompanyName { get; set; }
         public string MbCode { get; set; }
