@@ -25,7 +25,6 @@ namespace PelsaTra
     {
         readonly IList<itens> _items;
         readonly Context _context;
-        int _larg;
 
         public itensAdapter(Context context, IList<itens> items)
         {
@@ -61,7 +60,7 @@ namespace PelsaTra
             }
             catch (Exception e)
             {
-                Android.Widget.Toast.MakeText(_context, e.Message.ToString(), ToastLength.Long).Show();
+                Android.Widget.Toast.MakeText(_context, e.Message, ToastLength.Long).Show();
                 return null;
             }
         }
