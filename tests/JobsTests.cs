@@ -11,7 +11,7 @@ using PelsaTra;
 using Stubs;
 using Xunit;
 
-// The jobs of ../shared/JOBS.md, through MainActivity as the device stand-in launches it,
+// The app's jobs, through MainActivity as the device stand-in launches it,
 // against the MariaDB that db/start.sh starts (PELSATRA_DB). Nothing here inserts into `apps`.
 public class JobsTests
 {
